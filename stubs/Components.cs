@@ -239,6 +239,8 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha = 1f;
+        private float _alpha = 1f;
+        /// <summary>Kept within 0..1.</summary>
+        public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
     }
 }
