@@ -200,6 +200,8 @@ public class InnominateAbsorption : MonoBehaviour
                 {
                     dnaTransformation.UpdateDNA(data.ObjectSprite, data.IsPlant, data.MonsterAnimator);
                 }
+                _mimicSprite = data.ObjectSprite;
+                _isPlantForm = data.IsPlant;
                 _vision.AddBoostTime();
             }
             Destroy(target);
