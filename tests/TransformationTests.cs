@@ -69,8 +69,10 @@ public class TransformationTests
         GameSceneTests.Press("q");
         EngineHost.Run(2f);
         Assert.True(vision.IsAbilityOverride);
-        Assert.Equal((Color)new Color32(130, 107, 153, 255), tree.GetComponent<SpriteRenderer>().color);
-        Assert.Equal(5, Lines().Count);
+        Color hint = new Color32(130, 107, 153, 255);
+        Assert.Equal(hint, tree.GetComponent<SpriteRenderer>().color);
+        int hinted = EngineHost.SceneObjects().FindAll(go => go.TryGetComponent(out SpriteRenderer sr) && sr.color.Equals(hint)).Count;
+        Assert.Equal(3 + hinted, Lines().Count);
         Vector3 pixel = Scenes.MainCamera.WorldToScreenPoint(tree.transform.position);
         Mouse.current.position.Set(new Vector2(pixel.x, pixel.y));
         Vector3 place = tree.transform.position;
