@@ -134,7 +134,7 @@ public class InnominateController : MonoBehaviour
 
     public void AddEnergy(float amount)
     {
-        CurrentEnergy += amount;
+        CurrentEnergy = Mathf.Min(CurrentEnergy + amount, MaxEnergy);
     }
 
     private Vector3 GetMouseWorldPosition()

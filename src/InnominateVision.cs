@@ -128,11 +128,11 @@ public class InnominateVision : MonoBehaviour
         // While in the menu or under an ability override, this returns early, so the targets set
         // by SetMenuCamera or SetCustomView are left alone.
         if (_isMenuMode || _isAbilityOverride) return;
-        // The vision cannot run while disguised. This also keeps Q free for the transformation's
-        // tree ability.
-        if (TryGetComponent<InnominateTransformation>(out var trans) && trans.IsTransformed) return;
+        // The vision cannot start while disguised, though a running one still drains and counts
+        // down. This also keeps Q free for the transformation's tree ability.
+        bool disguised = TryGetComponent<InnominateTransformation>(out var trans) && trans.IsTransformed;
 
-        bool input = _middleMouse.WasPressedThisFrame() || _qKey.WasPressedThisFrame();
+        bool input = !disguised && (_middleMouse.WasPressedThisFrame() || _qKey.WasPressedThisFrame());
         // At least 3 energy, one second of drain, is needed to start, and a press is ignored while
         // either phase runs.
         if (input && !_isViewActive && !_isBoostActive && _playerController.CurrentEnergy >= 3f)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Builds tiles and objects per chunk in one pass. Objects are kept per chunk, switched off when
-/// far away, and pushed to a pool.
+/// far away, and pushed to a pool. A chunk whose objects were pooled is built again on return.
 /// </summary>
 public class WorldGenerator : MonoBehaviour
 {
@@ -38,7 +38,9 @@ public class WorldGenerator : MonoBehaviour
     private Dictionary<Vector2Int, List<GameObject>> forestMemory = new Dictionary<Vector2Int, List<GameObject>>();
     private HashSet<Vector2Int> generatedChunks = new HashSet<Vector2Int>();
     private List<Vector3> housePositions = new List<Vector3>();
-    private Stack<GameObject> pool = new Stack<GameObject>();
+    // One stack per prefab, so a reused object is always of the prefab that was drawn.
+    private Dictionary<GameObject, Stack<GameObject>> pool = new Dictionary<GameObject, Stack<GameObject>>();
+    private Dictionary<GameObject, GameObject> prefabOf = new Dictionary<GameObject, GameObject>();
     private float offsetX, offsetY;
 
     [System.Serializable] public class TileLayer { public string name; public TileBase[] tiles; }
@@ -112,10 +114,10 @@ public class WorldGenerator : MonoBehaviour
         List<Vector2Int> toUnload = new List<Vector2Int>();
         foreach (var key in forestMemory.Keys)
         {
-            // Chunks more than viewDistance + 1 away on either axis are switched off.
+            // Chunks more than viewDistance + 1 away on either axis are switched off and forgotten.
             if (Mathf.Abs(key.x - cx) > viewDistance + 1 || Mathf.Abs(key.y - cz) > viewDistance + 1) toUnload.Add(key);
         }
-        foreach (var k in toUnload) SetChunkState(k, false);
+        foreach (var k in toUnload) { SetChunkState(k, false); forestMemory.Remove(k); generatedChunks.Remove(k); }
     }
 
     void GenerateChunk(Vector2Int coord)
@@ -166,10 +168,11 @@ public class WorldGenerator : MonoBehaviour
                     else if (Random.value < houseChance)
                     {
                         Vector3 hp = new Vector3(spawnX, 0, spawnZ);
-                        // Spacing is checked only against the last 20 houses placed.
+                        // Spacing is checked only against the last 20 houses placed. A chunk built
+                        // again finds its own houses there and keeps them.
                         bool ok = true; int start = Mathf.Max(0, housePositions.Count - 20);
-                        for (int i = start; i < housePositions.Count; i++) if ((hp - housePositions[i]).sqrMagnitude < sqrHouse) { ok = false; break; }
-                        if (ok) { CreateObj(houseLayer, spawnX, spawnZ, spawned); housePositions.Add(hp); spawnedOverall = true; }
+                        for (int i = start; i < housePositions.Count; i++) if (!hp.Equals(housePositions[i]) && (hp - housePositions[i]).sqrMagnitude < sqrHouse) { ok = false; break; }
+                        if (ok) { CreateObj(houseLayer, spawnX, spawnZ, spawned); if (!housePositions.Contains(hp)) housePositions.Add(hp); spawnedOverall = true; }
                     }
 
                     if (!spawnedOverall) {
@@ -196,10 +199,12 @@ public class WorldGenerator : MonoBehaviour
         // Reduced jitter for cleaner look
         Vector3 p = new Vector3(x + Random.Range(-0.05f, 0.05f), 0, z + Random.Range(-0.05f, 0.05f));
         GameObject obj;
-        if (pool.Count > 0) { obj = pool.Pop(); obj.transform.position = p; obj.SetActive(true); }
+        if (!pool.TryGetValue(l.prefabs[i], out var free)) pool.Add(l.prefabs[i], free = new Stack<GameObject>());
+        if (free.Count > 0) { obj = free.Pop(); obj.transform.position = p; obj.SetActive(true); }
         else
         {
             obj = Instantiate(l.prefabs[i], p, mainCamera.transform.rotation, transform);
+            prefabOf.Add(obj, l.prefabs[i]);
             // The shadow is parented to the object, so it moves, toggles and pools with it.
             if (l.shadowPrefabs != null && i < l.shadowPrefabs.Length && l.shadowPrefabs[i]) Instantiate(l.shadowPrefabs[i], p + l.shadowOffset, mainCamera.transform.rotation, obj.transform);
         }
@@ -215,7 +220,7 @@ public class WorldGenerator : MonoBehaviour
         if (forestMemory.TryGetValue(c, out var objs))
         {
             int count = objs.Count;
-            for (int i = 0; i < count; i++) if (objs[i]) { objs[i].SetActive(s); if (!s) pool.Push(objs[i]); }
+            for (int i = 0; i < count; i++) if (objs[i]) { objs[i].SetActive(s); if (!s) pool[prefabOf[objs[i]]].Push(objs[i]); }
         }
     }
 
@@ -225,7 +230,7 @@ public class WorldGenerator : MonoBehaviour
     /// </summary>
     public void ResetWorldForTeleport(Vector3 newPos)
     {
-        foreach (var pair in forestMemory) foreach (var obj in pair.Value) if (obj) { obj.SetActive(false); pool.Push(obj); }
+        foreach (var pair in forestMemory) foreach (var obj in pair.Value) if (obj) { obj.SetActive(false); pool[prefabOf[obj]].Push(obj); }
         forestMemory.Clear();
         generatedChunks.Clear(); // Clear chunks too
         tilemap.ClearAllTiles();

@@ -54,6 +54,23 @@ public class VisionTests
     }
 
     [Fact]
+    public void VisionRunsOutWhileDisguised()
+    {
+        GameObject monster = AbsorptionTests.PlacePrey(3, new Vector3(0.5f, 0f, 0f));
+        monster.GetComponent<MonsterAI>().enabled = false;
+        AbsorptionTests.Absorb(monster);
+        Scenes.Player.CurrentEnergy = 30f;
+        GameSceneTests.Press("q");
+        EngineHost.Run(2f);
+        GameSceneTests.Press("w");
+        EngineHost.Run(7.5f);
+        Assert.True(Scenes.Player.GetComponent<InnominateTransformation>().IsTransformed);
+        Assert.False(Vision.IsViewActive);
+        Assert.Equal(0.3f, Scenes.Player.PredatorSpeedMultiplier);
+        Assert.InRange(Scenes.Player.CurrentEnergy, 2.8f, 3.1f);
+    }
+
+    [Fact]
     public void MenuCameraFollowsThePointerAndPlayCentresIt()
     {
         GameSceneTests.LoadGame();

@@ -22,6 +22,13 @@ public class WorldTests
         Assert.NotNull(world.tilemap.GetTile(new Vector3Int(cx - 81, cz - 81, 0)));
         Assert.NotNull(world.tilemap.GetTile(new Vector3Int(cx + 107, cz + 107, 0)));
         List<GameObject> near = WorldObjects(world.transform, true);
+        List<string> Scene()
+        {
+            var seen = WorldObjects(world.transform, true).FindAll(go => go.GetComponent<MonsterAI>() == null).ConvertAll(go => go.name + go.transform.position);
+            seen.Sort();
+            return seen;
+        }
+        List<string> home = Scene();
         Assert.NotEmpty(near);
         foreach (var go in near.FindAll(go => go.GetComponent<MonsterAI>() == null))
         {
@@ -35,6 +42,13 @@ public class WorldTests
         Assert.All(near, go => Assert.False(go.activeInHierarchy));
         Assert.Equal(2 * 49 * 27 * 27, world.tilemap.cellCount);
         Assert.Contains(WorldObjects(world.transform, true), go => Vector3.Distance(go.transform.position, Scenes.Player.transform.position) < 3f);
+
+        foreach (float x in new[] { 40f, 60f, 0f })
+        {
+            Scenes.Player.TeleportTo(spawn + new Vector3(x, 0f, 0f));
+            EngineHost.Run(0.3f);
+        }
+        Assert.Equal(home, Scene());
 
         world.ResetWorldForTeleport(spawn);
         Assert.Equal(0, world.tilemap.cellCount);
