@@ -24,7 +24,7 @@ public class InnominateController : MonoBehaviour
     public UnityEngine.Tilemaps.Tilemap tilemap;
 
     private Vector3 targetPosition; 
-    private InputAction _rc, _mp;
+    private InputAction _moveBtn, _mousePos;
     private Camera _cam;
     private Rigidbody rb;
     private Animator _anim;
@@ -39,20 +39,20 @@ public class InnominateController : MonoBehaviour
         rb.freezeRotation = true; 
 
         _anim = GetComponentInChildren<Animator>();
-        _rc = new InputAction(binding: "<Mouse>/rightButton");
-        _mp = new InputAction(binding: "<Mouse>/position");
+        _moveBtn = new InputAction(binding: "<Mouse>/rightButton");
+        _mousePos = new InputAction(binding: "<Mouse>/position");
         
         targetPosition = transform.position; 
     }
 
-    private void OnEnable() { _rc.Enable(); _mp.Enable(); }
-    private void OnDisable() { _rc.Disable(); _mp.Disable(); }
+    private void OnEnable() { _moveBtn.Enable(); _mousePos.Enable(); }
+    private void OnDisable() { _moveBtn.Disable(); _mousePos.Disable(); }
 
     private void Update()
     {
         if (!canControl) { return; }
 
-        if (_rc.IsPressed())
+        if (_moveBtn.IsPressed())
         {
             targetPosition = GetMouseWorldPosition();
         }
@@ -139,7 +139,7 @@ public class InnominateController : MonoBehaviour
 
     private Vector3 GetMouseWorldPosition()
     {
-        Ray ray = _cam.ScreenPointToRay(_mp.ReadValue<Vector2>());
+        Ray ray = _cam.ScreenPointToRay(_mousePos.ReadValue<Vector2>());
         Plane plane = new Plane(Vector3.up, new Vector3(0, transform.position.y, 0));
         float dist;
         if (plane.Raycast(ray, out dist)) 
