@@ -126,7 +126,7 @@ public class WorldGenerator : MonoBehaviour
         Random.InitState(seed + coord.x * 999 + coord.y * 333);
 
         // A squared radius avoids a square root. 4.5 tiles gives (0.09 * 4.5)² ≈ 0.164.
-        float sqrChunk = (tileSize * 4.5f) * (tileSize * 4.5f);
+        float sqrSafeZone = (tileSize * 4.5f) * (tileSize * 4.5f);
         float sqrHouse = minHouseDistance * minHouseDistance;
         
         ForestLayer monL = GetLayer("Monsters");
@@ -137,10 +137,10 @@ public class WorldGenerator : MonoBehaviour
             {
                 int gx = (coord.x * chunkSize) + x;
                 int gz = (coord.y * chunkSize) + z;
-                Vector3 w_pos = new Vector3(gx * tileSize, 0, gz * tileSize);
+                Vector3 worldPos = new Vector3(gx * tileSize, 0, gz * tileSize);
 
                 // Near the origin, only ground is placed and objects are skipped.
-                if (w_pos.sqrMagnitude < sqrChunk) { tilemap.SetTile(new Vector3Int(gx, gz, 0), GetRandomTile(groundL)); continue; }
+                if (worldPos.sqrMagnitude < sqrSafeZone) { tilemap.SetTile(new Vector3Int(gx, gz, 0), GetRandomTile(groundL)); continue; }
 
                 float noise = Mathf.PerlinNoise((gx + offsetX) / noiseScaleMap, (gz + offsetY) / noiseScaleMap);
                 bool hasTile = false;
@@ -153,11 +153,11 @@ public class WorldGenerator : MonoBehaviour
 
                 // Objects sit only on global cells divisible by treeStep. C# % on negative indices
                 // still yields 0 at -9, -18 and so on, so the grid stays regular.
-                if (gx % treeStep == 0 && gz % treeStep == 0 && w_pos.sqrMagnitude >= (spawnRadius * spawnRadius))
+                if (gx % treeStep == 0 && gz % treeStep == 0 && worldPos.sqrMagnitude >= (spawnRadius * spawnRadius))
                 {
                     // The jitter reaches 0.3 of a step: 0.3 * 0.09 * 9 = 0.243 units.
-                    float spawnX = w_pos.x + (Random.Range(-0.3f, 0.3f) * tileSize * treeStep);
-                    float spawnZ = w_pos.z + (Random.Range(-0.3f, 0.3f) * tileSize * treeStep);
+                    float spawnX = worldPos.x + (Random.Range(-0.3f, 0.3f) * tileSize * treeStep);
+                    float spawnZ = worldPos.z + (Random.Range(-0.3f, 0.3f) * tileSize * treeStep);
                     float forestNoise = Mathf.PerlinNoise((spawnX + seed) * noiseScaleForest, (spawnZ + seed) * noiseScaleForest);
 
                     bool spawnedOverall = false;
