@@ -121,7 +121,7 @@ public class InnominateTransformation : MonoBehaviour
         foreach (var hit in hits)
         {
             // A target must be plant prey whose object name contains "tree" in any case.
-            if (hit.gameObject != this.gameObject && hit.TryGetComponent<PreyData>(out var pd) && pd.IsPlant && 
+            if (hit.gameObject != gameObject && hit.TryGetComponent<PreyData>(out var pd) && pd.IsPlant && 
                 hit.gameObject.name.ToLower().Contains("tree"))
             {
                 _networkTrees.Add(hit.gameObject);

@@ -77,15 +77,14 @@ public class MapGenerator : MonoBehaviour
     {
         float threshold = 0.63f;
         int flowerChance = 9;
-        int size = this.chunkSize;
 
-        for (int x = 0; x < size; x++)
+        for (int x = 0; x < chunkSize; x++)
         {
-            for (int z = 0; z < size; z++)
+            for (int z = 0; z < chunkSize; z++)
             {
                 // Global cell indices. For example, chunk (-1, 0) covers x from -27 to -1.
-                int globalX = (coord.x * size) + x;
-                int globalZ = (coord.y * size) + z;
+                int globalX = (coord.x * chunkSize) + x;
+                int globalZ = (coord.y * chunkSize) + z;
                 // World z goes into the tilemap's y, because the tilemap grid is 2D.
                 Vector3Int pos = new Vector3Int(globalX, globalZ, 0);
 
