@@ -222,12 +222,12 @@ public class InnominateAbsorption : MonoBehaviour
         
         _abyssalThread.enabled = false;
 
-        float app = 0;
-        while (app < 1f)
+        float fadeAlpha = 0;
+        while (fadeAlpha < 1f)
         {
             // At 5 per second the sprite fades back in over about 0.2 seconds.
-            app += Time.deltaTime * 5f;
-            _playerRenderer.color = new Color(1, 1, 1, app);
+            fadeAlpha += Time.deltaTime * 5f;
+            _playerRenderer.color = new Color(1, 1, 1, fadeAlpha);
             if (_cameraAnchor) _cameraAnchor.localPosition = Vector3.zero;
             yield return null;
         }

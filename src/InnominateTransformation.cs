@@ -67,11 +67,11 @@ public class InnominateTransformation : MonoBehaviour
     /// <summary>
     /// Only stores the form. It takes effect on the next toggle.
     /// </summary>
-    public void UpdateDNA(Sprite s, bool p, RuntimeAnimatorController a) 
+    public void UpdateDNA(Sprite sprite, bool isPlant, RuntimeAnimatorController animator) 
     { 
-        _storedSprite = s; 
-        _storedIsPlant = p; 
-        _storedAnimator = a; 
+        _storedSprite = sprite; 
+        _storedIsPlant = isPlant; 
+        _storedAnimator = animator; 
     }
 
     private void Update()
